@@ -1,0 +1,26 @@
+namespace QuadaLix;
+
+public partial class LastMinutePage : ContentPage
+{
+    List<LastMinuteAppointment> appointments;
+    AppointmentBook ParentPage;
+    
+
+    public LastMinutePage(AppointmentBook parent, List<LastMinuteAppointment> Appointments)
+    {
+        InitializeComponent();
+        Title = "Last Minute Appointments";
+		appointments = Appointments;
+		ParentPage = parent;
+		ListView.ItemsSource = appointments;
+	}
+
+	private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+	{
+		if (e.SelectedItem != null)
+		{
+			ParentPage.TryBookingLastMinute((LastMinuteAppointment)e.SelectedItem);
+			await Navigation.PopAsync(true);
+		}
+	}
+}

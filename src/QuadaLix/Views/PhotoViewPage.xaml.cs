@@ -1,0 +1,10 @@
+namespace QuadaLix;
+
+public partial class PhotoViewPage : ContentPage
+{
+	public PhotoViewPage(PhotoGalleryItem item)
+	{
+		InitializeComponent();
+		image.Source = item.ImageUrl;
+	}
+}

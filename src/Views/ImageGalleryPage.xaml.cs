@@ -1,0 +1,9 @@
+namespace QuadaLix;
+
+public partial class ImageGalleryPage : ContentPage
+{
+    public ImageGalleryPage()
+    {
+        InitializeComponent();
+    }
+}
