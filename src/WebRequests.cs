@@ -880,13 +880,20 @@ namespace QuadaLix
         }
 
 
+        //The back end's address: the SYSANIX_SERVER setting when it is set, else the original host
+        private static string ServerUrl(string originalBase, string path)
+        {
+            string server = Environment.GetEnvironmentVariable("SYSANIX_SERVER");
+            return (string.IsNullOrEmpty(server) ? originalBase : server.TrimEnd('/')) + path;
+        }
+
         //Command is command name to be sent in xml
         //parameters is all post parameters in an array as string.
         private static async Task<string> DoWebRequest(string command, string[] parameters)
         {
             try
             {
-                String RequestUrl = "https://secure.dataportal.example/iPhoneSysaNixAccess/GetDataV8.aspx";
+                String RequestUrl = ServerUrl("https://secure.dataportal.example", "/iPhoneSysaNixAccess/GetDataV8.aspx");
                 var httpContent = new System.Net.Http.StringContent(PackageXML(command, parameters), Encoding.UTF8, "text/xml");
                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                 System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, RequestUrl);
@@ -948,7 +955,7 @@ namespace QuadaLix
                 var httpClient = new System.Net.Http.HttpClient() { Timeout = TimeSpan.FromSeconds(30) };
 
                 //get images from server - image name convention is set
-                string imageurl = "https://www.bookingportal.example/sysanix/" + Settings.SVSiteId + "/" + fileName;
+                string imageurl = ServerUrl("https://www.bookingportal.example", "/sysanix/" + Settings.SVSiteId + "/" + fileName);
                 imageBytes = await httpClient.GetByteArrayAsync(imageurl);
             }
             catch (Exception ex) { string w = ex.Message; }

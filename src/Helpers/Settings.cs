@@ -4,11 +4,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Linq; 
 using Microsoft.Maui.Controls;
-using QuadaLix.Helpers; 
-using QuadaLix.Views.Support; 
 using System.Xml.Linq;
-using QuadaLix.Helpers.Models.Request;
-using QuadaLix.Helpers.Models;
 
 namespace QuadaLix
 {

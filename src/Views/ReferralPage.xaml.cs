@@ -1,4 +1,4 @@
-using QuadaLix.Settings;
+using static QuadaLix.Settings;
 using Microsoft.Maui.Graphics;
 
 

@@ -34,7 +34,7 @@ namespace QuadaLix
             {
                 if (CallingPage != null)
                 {
-                    if (PageType == PageType.MainMenu)
+                    if (PageType == PageType.AppointmentBook)
                     {
                         (this.CallingPage as AppointmentBook).SetLocation((e.SelectedItem as ListRecord).Id, (e.SelectedItem as ListRecord).SubTitle);
                     }

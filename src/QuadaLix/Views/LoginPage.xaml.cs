@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
-using QuadaLix.Models;
 
 namespace QuadaLix
 {

@@ -14,6 +14,16 @@ public partial class ReviewAddPage : ContentPage
 
 	int selectedRating = 5;
 
+	private void StarGestureRecognizer_Tapped(object sender, EventArgs e)
+	{
+		Image[] stars = { imgStar1, imgStar2, imgStar3, imgStar4, imgStar5 };
+		selectedRating = Array.IndexOf(stars, sender) + 1;
+		for (int i = 0; i < stars.Length; i++)
+		{
+			stars[i].Source = ReviewRecord.StarImage(i + 1, selectedRating);
+		}
+	}
+
 	private async void menuItem1_Clicked(object sender, EventArgs e)
 	{
 		if ((edtTitle.Text ?? "").Trim() == "" || (edtReview.Text ?? "").Trim() == "")

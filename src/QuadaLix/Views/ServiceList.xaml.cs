@@ -82,7 +82,7 @@ namespace QuadaLix
         {
             if (e.SelectedItem != null && CallingPage != null)
             {
-                if (PageType == PageType.AddAppointmentPage)
+                if (PageType == PageType.AppointmentBook)
                 {
                     ((AppointmentBook)CallingPage).SetService(((ServiceRecord)e.SelectedItem).Gid, ((ServiceRecord)e.SelectedItem).Description);
                     Navigation.PopAsync(true);
