@@ -26,6 +26,9 @@ namespace Microsoft.Maui.Controls
 
         public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
 
+        /// <summary>Pages pushed before this page is in a NavigationPage: pushed when it is put in one, as MAUI does.</summary>
+        internal readonly List<Page> PendingPushes = new();
+
         public string Title { get; set; }
         public Thickness Padding { get; set; }
         public IList<ToolbarItem> ToolbarItems { get; }
@@ -76,7 +79,12 @@ namespace Microsoft.Maui.Controls
     {
         readonly List<Page> stack = new();
 
-        public NavigationPage(Page root) { Push(root); }
+        public NavigationPage(Page root)
+        {
+            Push(root);
+            foreach (var page in root.PendingPushes) Push(page);
+            root.PendingPushes.Clear();
+        }
 
         public Color BarBackgroundColor { get; set; }
         public Color BarTextColor { get; set; }
@@ -123,21 +131,13 @@ namespace Microsoft.Maui.Controls
             {
                 for (Element e = page; e != null; e = e.Parent)
                     if (e is NavigationPage nav) return nav;
-                throw new InvalidOperationException("PushAsync is not supported globally, please use a NavigationPage.");
+                return null;
             }
         }
 
         static List<Page> Modals => Application.Current.Modals;
 
-        public IReadOnlyList<Page> NavigationStack
-        {
-            get
-            {
-                for (Element e = page; e != null; e = e.Parent)
-                    if (e is NavigationPage nav) return nav.Stack;
-                return new[] { page };
-            }
-        }
+        public IReadOnlyList<Page> NavigationStack => NavigationPage?.Stack ?? new[] { page };
 
         public IReadOnlyList<Page> ModalStack => Modals;
 
@@ -145,13 +145,19 @@ namespace Microsoft.Maui.Controls
 
         public Task PushAsync(Page page, bool animated)
         {
+            if (NavigationPage == null)
+            {
+                if (Application.Current.ShownRoot == this.page) throw new InvalidOperationException("PushAsync is not supported globally, please use a NavigationPage.");
+                this.page.PendingPushes.Add(page);
+                return Task.CompletedTask;
+            }
             NavigationPage.Push(page);
             page.SendAppearing();
             return Task.CompletedTask;
         }
 
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Task.FromResult(NavigationPage.Pop());
+        public Task<Page> PopAsync(bool animated) => Task.FromResult(NavigationPage?.Pop());
 
         public Task PopToRootAsync()
         {

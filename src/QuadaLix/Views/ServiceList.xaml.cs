@@ -45,7 +45,7 @@ namespace QuadaLix
                 foreach (var service in filteredServiceList)
                 {
                     service.PriceHidden = Settings.SVSettings.HideServicePrices;
-                    if (departments.Find(x => x.Department.Equals(service.Department)) == null)
+                    if (departments.Find(x => x.Department.Equals(service.Department.ToUpper())) == null)
                     {
                         var ServiceDepartment = new ServiceDepartment(service.Department.ToUpper());
 
