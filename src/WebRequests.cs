@@ -73,7 +73,7 @@ namespace QuadaLix
                 return new TaskReturn(results, error);
             }
 
-            return new TaskReturn();
+            return new TaskReturn(null, error);
         }
 
         public static async Task<string> GetSiteData()

@@ -19,8 +19,8 @@ public partial class LastMinutePage : ContentPage
 	{
 		if (e.SelectedItem != null)
 		{
-			ParentPage.TryBookingLastMinute((LastMinuteAppointment)e.SelectedItem);
 			await Navigation.PopAsync(true);
+			ParentPage.TryBookingLastMinute((LastMinuteAppointment)e.SelectedItem);
 		}
 	}
 }

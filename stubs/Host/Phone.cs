@@ -43,6 +43,8 @@ public class Phone : IPhoneDialer, IEmail, IBrowser, ISemanticScreenReader, IDev
 
     public static Dialog PendingDialog { get { lock (sync) return dialogs.FirstOrDefault(d => !d.Answer.Task.IsCompleted); } }
 
+    public static List<Dialog> Dialogs { get { lock (sync) return dialogs.ToList(); } }
+
     public static IDispatcher Ui => Dispatcher.Main;
 
     /// <summary>Gives Essentials this device, through each class's own SetDefault, and hands the pages' dialogs to the host.</summary>

@@ -26,6 +26,9 @@ public class Screen
         Text = text.ToString();
     }
 
+    /// <summary>How a page would show.</summary>
+    public static Screen Of(Page page) => Phone.Ui.DispatchAsync(() => new Screen(page)).Result;
+
     /// <summary>What the phone shows now.</summary>
     public static Screen Now() => Phone.Ui.DispatchAsync(() => new Screen(Application.Current?.ShownPage)).Result;
 
@@ -55,7 +58,10 @@ public class Screen
         switch (e)
         {
             case Button b: line = Act(b, $"(button) {b.Text}"); break;
-            case InputView input: line = Act(input, $"({input.GetType().Name.ToLower()}) {input.Placeholder}: \"{input.Text}\""); break;
+            case InputView input:
+                var shown = input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text;
+                line = Act(input, $"({input.GetType().Name.ToLower()}) {input.Placeholder}: \"{shown}\"");
+                break;
             case EntryCell cell: line = Act(cell, $"(entry) {cell.Label} \"{cell.Text}\""); break;
             case Picker picker:
                 line = Act(picker, $"(picker) {picker.ItemDisplayTexts.ElementAtOrDefault(picker.SelectedIndex) ?? "-"}: " +
@@ -76,8 +82,7 @@ public class Screen
                 line = "(web) " + (web.Source is HtmlWebViewSource h ? Html(h.Html) : (web.Source as UrlWebViewSource)?.Url);
                 break;
             case Image image:
-                if (Tappable(image)) line = Act(image, (string.Join(" ", Captions(image)) + $" ({image.Source})").Trim());
-                else return;
+                line = Tappable(image) ? Act(image, (string.Join(" ", Captions(image)) + $" ({image.Source})").Trim()) : $"(image {image.Source})";
                 break;
             case Label label when Tappable(label): line = Act(label, label.Text); break;
             case Label label:

@@ -62,6 +62,7 @@ namespace Microsoft.Maui.Controls
         public TextAlignment VerticalTextAlignment { get; set; }
         public LineBreakMode LineBreakMode { get; set; }
         public TextDecorations TextDecorations { get; set; }
+        public Thickness Padding { get; set; }
     }
 
     public class Button : View
@@ -239,7 +240,7 @@ namespace Microsoft.Maui.Controls
     public class StreamImageSource : ImageSource
     {
         public Func<CancellationToken, Task<Stream>> Stream { get; set; }
-        public override string ToString() => "(image from stream)";
+        public override string ToString() => "image from stream";
     }
 
     public class Image : View

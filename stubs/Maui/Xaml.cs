@@ -131,8 +131,7 @@ namespace Microsoft.Maui.Controls.Xaml
             {
                 var parts = ns.Substring("clr-namespace:".Length).Split(';');
                 var assembly = parts.Length > 1 ? parts[1].Substring("assembly=".Length) : null;
-                type = AppDomain.CurrentDomain.GetAssemblies()
-                    .Where(a => assembly == null || a.GetName().Name == assembly)
+                type = (assembly != null ? new[] { Assembly.Load(assembly) } : AppDomain.CurrentDomain.GetAssemblies())
                     .Select(a => a.GetType(parts[0] + "." + name.LocalName)).FirstOrDefault(t => t != null);
             }
             else type = typeof(Element).Assembly.GetType("Microsoft.Maui.Controls." + name.LocalName);

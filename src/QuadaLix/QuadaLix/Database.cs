@@ -14,8 +14,7 @@ namespace QuadaLix
             {
                 if (connection == null)
                 {
-                    string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuadaLix.db3");
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "QuadaLix.db3");
                     connection = new SQLiteConnection(path);
                     connection.CreateTable<SVLogin>();
                     connection.CreateTable<ThemeSetting>();
