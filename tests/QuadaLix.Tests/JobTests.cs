@@ -322,7 +322,8 @@ public class JobTests : AppTest
         var reviews = OpenLoggedIn<ReviewPage>("REVIEWS", "jane@example.com", "secret1");
         reviews = WaitForText("Best cut in town");
         Assert.DoesNotContain("Relaxing facial", reviews.Text);
-        Screen.Pick(Find<ListView>(reviews), 0);
+        var list = Find<ListView>(reviews);
+        Screen.Pick(list, OnUi(() => list.Items.FindIndex(r => ((ReviewRecord)r).Title == "Best cut in town")));
         Assert.Contains("Alice listened and nailed it.", WaitForPage<ReviewViewPage>().Text);
         Tap(Back(), "Add Review");
         var add = WaitForPage<ReviewAddPage>();
@@ -334,9 +335,9 @@ public class JobTests : AppTest
         Fill(add, "Lovely & quick", "Fast, friendly + fair");
         Tap(add, "Save");
         Answer("You have earned 5 loyalty points for this review.", "OK");
-        var list = WaitFor(s => s.Page is ReviewPage && s.Text.Contains("Lovely & quick"), "the new review");
-        Assert.DoesNotContain("Add Review", list.Text);
-        var mine = OnUi(() => Find<ListView>(list).Items.Cast<ReviewRecord>().First(r => r.Title == "Lovely & quick"));
+        var shown = WaitFor(s => s.Page is ReviewPage && s.Text.Contains("Lovely & quick"), "the new review");
+        Assert.DoesNotContain("Add Review", shown.Text);
+        var mine = OnUi(() => Find<ListView>(shown).Items.Cast<ReviewRecord>().First(r => r.Title == "Lovely & quick"));
         Assert.Equal(("3", "Fast, friendly + fair", "Jane Doe"), (mine.Rating, mine.Text, mine.Name));
     }
 
