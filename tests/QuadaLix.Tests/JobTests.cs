@@ -121,9 +121,15 @@ public class JobTests : AppTest
         var book = OpenLoggedIn<AppointmentBook>("APPOINTMENTS", "jane@example.com", "secret1");
         Tap(book, "CONTINUE");
         Answer("Please select a service.", "OK");
+        Tap(book, "(button) 100 Main St");
+        Screen.Pick(Find<ListView>(WaitFor(s => s.Page is LocationList && s.Text.Contains("200 Oak Ave"), "locations")), 1);
+        book = WaitForPage<AppointmentBook>();
+        Assert.Contains("(button) 200 Oak Ave", book.Text);
+        var slot = DateTime.Today.AddDays(2) + TimeSpan.Parse("09:00");
+        Screen.Date(Find<DatePicker>(book), slot.Date);
         var times = ChooseServiceAndProvider(book, "Haircut", "Alice Morgan");
+        Assert.Equal("Select Time on " + slot.ToString("d"), times.Page.Title);
         var first = times.Actions[0];
-        var slot = DateTime.Today.AddDays(1) + TimeSpan.Parse("09:00");
         Assert.StartsWith(slot.ToString("t"), first.caption);
         Screen.Tap(first.element);
         Tap(WaitForPage<AppointmentConfirm>(), "Confirm Appointment");
@@ -132,9 +138,10 @@ public class JobTests : AppTest
         Assert.Contains("You have earned 10 loyalty points.", done.Text);
         Tap(done, "Go To Main Menu");
         WaitForPage<MainMenu>();
-        var left = WebRequests.GetAvailableTimes(slot.ToString("yyyy-MM-dd"), "L1", "E1", "S1", "100 Main St").Result;
+        var left = WebRequests.GetAvailableTimes(slot.ToString("yyyy-MM-dd"), "L2", "E1", "S1", "200 Oak Ave").Result;
+        Assert.NotEmpty(left);
         Assert.DoesNotContain(left, t => t.TimeValue == slot);
-        Assert.Contains(WebRequests.GetAppointments(false).Result, a => a.Service == "Haircut" && a.StartDate == slot.ToString("yyyy-MM-dd"));
+        Assert.Contains(WebRequests.GetAppointments(false).Result, a => a.Service == "Haircut" && a.LocationGid == "L2" && a.StartDate == slot.ToString("yyyy-MM-dd"));
     }
 
     [Fact]
