@@ -5,6 +5,7 @@ using System.Globalization;
 using QuadaLix;
 using QuadaLixHost;
 
+CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
 var server = Environment.GetEnvironmentVariable("SYSANIX_SERVER") == null ? Phone.StartServer(5080) : null;
 try
 {
