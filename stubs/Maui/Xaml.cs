@@ -144,8 +144,7 @@ namespace Microsoft.Maui.Controls.Xaml
     {
         static readonly Dictionary<string, double> NamedFontSizes = new()
         {
-            ["Default"] = 14, ["Micro"] = 10, ["Small"] = 12, ["Medium"] = 16, ["Large"] = 20, ["Body"] = 14,
-            ["Header"] = 14, ["Title"] = 24, ["Subtitle"] = 16, ["Caption"] = 12,
+            ["Micro"] = 10, ["Small"] = 12, ["Medium"] = 16, ["Large"] = 20,
         };
 
         public static object To(object value, Type type, string propertyName)
