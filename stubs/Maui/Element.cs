@@ -108,8 +108,6 @@ namespace Microsoft.Maui.Controls
                         binding.SetValue(bindingContext, target.GetValue(this));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
-
-        internal T GetAttached<T>(string key) => AttachedValues.TryGetValue(key, out var v) ? (T)v : default;
     }
 
     public class ElementEventArgs : EventArgs

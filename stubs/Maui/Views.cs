@@ -23,13 +23,11 @@ namespace Microsoft.Maui.Controls
     public class VisualElement : Element
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsEnabled { get; set; } = true;
         public Color BackgroundColor { get; set; }
         public double Opacity { get; set; } = 1;
         public double WidthRequest { get; set; } = -1;
         public double HeightRequest { get; set; } = -1;
-        public bool IsFocused { get; private set; }
-        public bool Focus() { IsFocused = true; return true; }
+        public bool Focus() => true;
     }
 
     public class View : VisualElement
@@ -46,7 +44,6 @@ namespace Microsoft.Maui.Controls
 
     public class TapGestureRecognizer : GestureRecognizer
     {
-        public int NumberOfTapsRequired { get; set; } = 1;
         public event EventHandler<TappedEventArgs> Tapped;
         /// <summary>A tap on the view that holds this recognizer: the view is the sender, as in MAUI.</summary>
         public void SendTapped(View sender) => Tapped?.Invoke(sender, new TappedEventArgs());
@@ -156,7 +153,6 @@ namespace Microsoft.Maui.Controls
             }
         }
         public DateTime MinimumDate { get; set; } = new DateTime(1900, 1, 1);
-        public DateTime MaximumDate { get; set; } = new DateTime(2100, 12, 31);
         public Color TextColor { get; set; }
         public double FontSize { get; set; } = 14;
         public event EventHandler<DateChangedEventArgs> DateSelected;
@@ -257,10 +253,7 @@ namespace Microsoft.Maui.Controls
         public object CreateContent() => loadTemplate();
     }
 
-    public class Cell : Element
-    {
-        public bool IsEnabled { get; set; } = true;
-    }
+    public class Cell : Element { }
 
     [ContentProperty("View")]
     public class ViewCell : Cell
@@ -327,7 +320,6 @@ namespace Microsoft.Maui.Controls
         public DataTemplate GroupHeaderTemplate { get; set; }
         public BindingBase GroupDisplayBinding { get; set; }
         public bool IsGroupingEnabled { get; set; }
-        public bool HasUnevenRows { get; set; }
         public int RowHeight { get; set; } = -1;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
@@ -416,9 +408,7 @@ namespace Microsoft.Maui.Controls
     {
         public const double AutoSize = -1;
         public static void SetLayoutBounds(BindableObject bindable, Rect bounds) => bindable.AttachedValues["LayoutBounds"] = bounds;
-        public static Rect GetLayoutBounds(BindableObject bindable) => bindable.GetAttached<Rect>("LayoutBounds");
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.AttachedValues["LayoutFlags"] = flags;
-        public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => bindable.GetAttached<AbsoluteLayoutFlags>("LayoutFlags");
     }
 
     public class RowDefinition
