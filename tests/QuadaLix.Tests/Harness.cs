@@ -110,12 +110,17 @@ public abstract class AppTest
     /// <summary>Taps a login-first menu button and logs in on the login page it opens; returns the page asked for.</summary>
     protected static Screen OpenLoggedIn<T>(string button, string email, string password) where T : Page
     {
-        var menu = Start();
-        Tap(menu, button);
+        Tap(Start(), button);
+        LogIn(email, password);
+        return WaitForPage<T>();
+    }
+
+    /// <summary>Logs in on the login page that a login-first button opened.</summary>
+    protected static void LogIn(string email, string password)
+    {
         var login = WaitForPage<LoginPage>();
         Fill(login, email, password);
         Tap(login, "(button) Login");
-        return WaitForPage<T>();
     }
 
     protected static Screen Back()

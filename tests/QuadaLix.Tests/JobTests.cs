@@ -184,8 +184,7 @@ public class JobTests : AppTest
     public void LastMinuteAppointment_IsBookedWithItsDiscountAndNoLongerOffered()
     {
         Tap(Start(), "APPOINTMENTS");
-        Fill(WaitForPage<LoginPage>(), "sam@example.com", "secret2");
-        Tap(Screen.Now(), "(button) Login");
+        LogIn("sam@example.com", "secret2");
         Answer("upcoming last minute appointments", "Yes");
         var offers = WaitFor(s => s.Page is LastMinutePage && s.Text.Contains("Haircut (20% off)"), "the openings");
         Screen.Pick(Find<ListView>(offers), 0);
@@ -369,8 +368,7 @@ public class JobTests : AppTest
     {
         Tap(Start(), "(menutopprofile.png)");
         Answer("Profile Options", "Update Contact Info");
-        Fill(WaitForPage<LoginPage>(), "dora@example.com", "secret6");
-        Tap(Screen.Now(), "(button) Login");
+        LogIn("dora@example.com", "secret6");
         var profile = WaitForPage<ProfileDetails>();
         Assert.Contains("(entry) City: \"Springfield\"", profile.Text);
         Fill(profile, "217-555-0150", null, null, "7 Pine Rd", "Decatur");
@@ -394,8 +392,7 @@ public class JobTests : AppTest
     {
         Tap(Start(), "(menutopprofile.png)");
         Answer("Profile Options", "View Retail History");
-        Fill(WaitForPage<LoginPage>(), "jane@example.com", "secret1");
-        Tap(Screen.Now(), "(button) Login");
+        LogIn("jane@example.com", "secret1");
         var history = WaitFor(s => s.Page is RetailHistoryPage && s.Text.Contains("Argan Oil Shampoo"), "the purchases");
         Assert.Contains($"Volume Mousse | {DateTime.Today.AddDays(-45):d}", history.Text);
         Screen.Search(Find<SearchBar>(history), "mousse");
