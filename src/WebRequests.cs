@@ -210,7 +210,7 @@ namespace QuadaLix
         {
             string[] sParams = { apptId };
             string check = await DoWebRequest("cancelappointment", sParams);
-            if (check.IndexOf("success") > -1)
+            if (check.IndexOf("<success>1</success>") > -1)
             {
                 return true;
             }
@@ -353,7 +353,7 @@ namespace QuadaLix
                     }
 
                     DateTime startDateTime;
-                    DateTime.TryParse(appts[0].StartDate.ToString(), out startDateTime);//Get Date of first hour of service
+                    DateTime.TryParse(appts.FirstOrDefault()?.StartDate.ToString(), out startDateTime);//Get Date of first hour of service
 
                     //If same day as current day...
                     if (startDateTime <= dLocalDate.AddHours(Settings.SVSettings.BookingLeadHours))
@@ -956,7 +956,7 @@ namespace QuadaLix
 
                 //get images from server - image name convention is set
                 string imageurl = ServerUrl("https://www.bookingportal.example", "/sysanix/" + Settings.SVSiteId + "/" + fileName);
-                imageBytes = await httpClient.GetByteArrayAsync(imageurl);
+                imageBytes = await httpClient.GetByteArrayAsync(imageurl).ConfigureAwait(false);
             }
             catch (Exception ex) { string w = ex.Message; }
             return imageBytes;

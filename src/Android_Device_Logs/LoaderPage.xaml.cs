@@ -61,14 +61,17 @@ public partial class LoaderPage : ContentPage
 		lblMain.Text = Settings.CompanyName + " no longer uses the mobile booking application services. \n\n If you would like to be able to use this service again, please contact " + Settings.CompanyName + " and express your desire to use this app again!";
 		loadingPanel.IsRunning = false;
 	}
-	async void DownloadAllImagesTask(ThemeSetting themeSettings)
+	async Task DownloadAllImagesTask(ThemeSetting themeSettings)
 	{
 		await WebRequests.DownloadAllCustomImages();
 		themeSettings.LastCustomImagePackId = Settings.SVSettings == null || Settings.SVSettings.CustomImagePackId == 0 ? 1 : Settings.SVSettings.CustomImagePackId;
 		await new Database().UpdateThemeInfo(themeSettings);
-		var mainMenu = new NavigationPage(new MainMenu(this));
-		App.NavModal = mainMenu;
-        await Navigation.PushModalAsync(mainMenu);
+		await Application.Current.Dispatcher.DispatchAsync(() =>
+		{
+			var mainMenu = new NavigationPage(new MainMenu(this));
+			App.NavModal = mainMenu;
+			Navigation.PushModalAsync(mainMenu);
+		});
     }
 
     private void Button_Clicked(object sender, EventArgs e)

@@ -108,9 +108,9 @@ namespace QuadaLix
             }
             else
             {
-                XDocument xRoot = XDocument.Parse(sResponse.Replace("<br>", "\n"));
                 try
                 {
+                    XDocument xRoot = XDocument.Parse(sResponse.Replace("<br>", "\n"));
                     foreach (var aDoc in xRoot.Elements("root").Elements())
                     {
                         if (aDoc.Name.LocalName == "error")

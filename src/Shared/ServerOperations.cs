@@ -34,7 +34,7 @@ namespace QuadaLix
         {
             get
             {
-                if ( Bio.Length > 50)
+                if ( Bio?.Length > 50)
                 {
                     return Bio.Substring(0, 50) + "...";
                 }

@@ -109,7 +109,7 @@ public class Backend
             case "todaysappointments":
                 return Appointments(site, site.Bookings.Where(b => b.Client == p[0] && b.Start.Date == DateTime.Parse(p[1], Invariant).Date), false);
             case "cancelappointment":
-                return site.Bookings.RemoveAll(b => b.Gid == p[0]) > 0 ? Success(true) : Root(new XElement("result", 0));
+                return Success(site.Bookings.RemoveAll(b => b.Gid == p[0]) > 0);
             case "updateclientinfo":
                 if (client == null) return Success(false);
                 (client.Phone1, client.Phone2, client.Email, client.Addr1, client.Addr2, client.City, client.State, client.Zipcode) =

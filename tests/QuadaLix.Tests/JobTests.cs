@@ -1,4 +1,5 @@
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
 using QuadaLixHost;
 using Xunit;
 
@@ -201,6 +202,7 @@ public class JobTests : AppTest
         var book = OpenLoggedIn<AppointmentBook>("APPOINTMENTS", "jane@example.com", "secret1");
         Tap(book, "(newaptsupcominginactivebutton.png)");
         var future = WaitFor(s => s.Page is AppointmentsFuture && s.Text.Contains("Pedicure"), "the future appointments");
+        var first = WebRequests.GetAppointments(false).Result[0].Gid;
         for (var count = Find<ListView>(future).Items.Count; count > 0; count--)
         {
             var list = Find<ListView>(Screen.Now());
@@ -211,6 +213,7 @@ public class JobTests : AppTest
         }
         Answer("You have no future appointments scheduled.", "OK");
         Assert.Empty(WebRequests.GetAppointments(false).Result);
+        Assert.False(WebRequests.CancelAppointment(first).Result);
     }
 
     [Fact]
@@ -236,6 +239,8 @@ public class JobTests : AppTest
         Screen.Search(Find<SearchBar>(services), "cut");
         var found = WaitFor(s => !s.Text.Contains("Manicure"), "the search");
         Assert.Single(Find<ListView>(found).Items);
+        Screen.Search(Find<SearchBar>(found), "perm");
+        WaitFor(s => !s.Text.Contains("Haircut"), "no service found");
     }
 
     [Fact]
@@ -491,7 +496,9 @@ public class JobTests : AppTest
     public void CustomMenuArt_IsStoredAndUsedOnTheMenu()
     {
         Settings.SVSiteId = "1042";
-        var images = WebRequests.DownloadAllCustomImages().Result;
+        var download = Phone.Ui.DispatchAsync(() => WebRequests.DownloadAllCustomImages());
+        Assert.True(download.Wait(TimeSpan.FromSeconds(15)), "the download started on the UI thread ends");
+        var images = download.Result.Result;
         Assert.Equal(15, images.Count);
         var stored = new Database().GetAllCustomImages().Result.Where(i => i.ImageBytes != null).Select(i => i.ImagePlacementId);
         Assert.Equal(new[] { 1, 8 }, stored.OrderBy(i => i));

@@ -30,6 +30,13 @@ public class RuleTests : AppTest
         Assert.NotEmpty(hours);
         Assert.All(hours, t => Assert.Equal(0, t.TimeValue.Minute));
         Assert.Equal(Enumerable.Range(0, hours.Count).Select(i => i.ToString()), hours.Select(t => t.Gid));
+
+        var wednesday = DateTime.Today.AddDays(9 + ((int)DayOfWeek.Wednesday - (int)DateTime.Today.AddDays(9).DayOfWeek + 7) % 7);
+        Settings.SVSettings.OnlyBookOnTheHour = Settings.SVSettings.OnlyBookOnHalfHour = false;
+        foreach (var taken in Times(wednesday, "E3").Where(t => t.StartTime == "09:30" || t.StartTime == "11:30").ToList())
+            Assert.True((bool)WebRequests.AttemptBookAppointment(taken).Result.TaskObject);
+        Settings.SVSettings.OnlyBookOnTheHour = true;
+        Assert.Empty(Times(wednesday, "E3"));
     }
 
     [Fact]
@@ -69,6 +76,7 @@ public class RuleTests : AppTest
     [InlineData("Operation Aborted", "There was a problem booking this service. Please contact us to book this service instead.")]
     [InlineData("norows", "Could not find any companies matching your search terms.")]
     [InlineData("operation aborted Stylist is away", "Stylist is away")]
+    [InlineData("Tom & Jerry", "Could not communicate with the server. Please try again.")]
     public void WasError_TurnsEachCodeIntoItsMessage(string code, string message)
     {
         Settings.CompanyName = "Lumen Salon & Spa";

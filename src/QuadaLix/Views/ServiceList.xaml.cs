@@ -67,7 +67,7 @@ namespace QuadaLix
                 }
 
 
-                if (services.Count > 0)
+                if (services.Count > 0 || fullServiceList.Count > 0)
                 {
                     ListView.ItemsSource = services;
                 }
