@@ -14,7 +14,7 @@ namespace QuadaLix.Tests;
 public abstract class AppTest
 {
     static readonly Process server;
-    static readonly TimeSpan Patience = TimeSpan.FromSeconds(15);
+    protected static readonly TimeSpan Patience = TimeSpan.FromSeconds(15);
 
     static AppTest()
     {

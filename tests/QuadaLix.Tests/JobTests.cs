@@ -497,7 +497,7 @@ public class JobTests : AppTest
     {
         Settings.SVSiteId = "1042";
         var download = Phone.Ui.DispatchAsync(() => WebRequests.DownloadAllCustomImages());
-        Assert.True(download.Wait(TimeSpan.FromSeconds(15)), "the download started on the UI thread ends");
+        Assert.True(download.Wait(Patience), "the download started on the UI thread ends");
         var images = download.Result.Result;
         Assert.Equal(15, images.Count);
         var stored = new Database().GetAllCustomImages().Result.Where(i => i.ImageBytes != null).Select(i => i.ImagePlacementId);

@@ -15,6 +15,8 @@ public class RuleTests : AppTest
     static List<AppointmentRecord> Times(DateTime date, string employee = "E1") =>
         WebRequests.GetAvailableTimes(date.ToString("yyyy-MM-dd"), "L1", employee, "S1", "100 Main St").Result;
 
+    static DateTime WednesdayFrom(DateTime day) => day.AddDays(((int)DayOfWeek.Wednesday - (int)day.DayOfWeek + 7) % 7);
+
     [Fact]
     public void AvailableTimes_KeepOnlyOnTheHourOrHalfHourStarts()
     {
@@ -31,7 +33,7 @@ public class RuleTests : AppTest
         Assert.All(hours, t => Assert.Equal(0, t.TimeValue.Minute));
         Assert.Equal(Enumerable.Range(0, hours.Count).Select(i => i.ToString()), hours.Select(t => t.Gid));
 
-        var wednesday = DateTime.Today.AddDays(9 + ((int)DayOfWeek.Wednesday - (int)DateTime.Today.AddDays(9).DayOfWeek + 7) % 7);
+        var wednesday = WednesdayFrom(DateTime.Today.AddDays(9));
         Settings.SVSettings.OnlyBookOnTheHour = Settings.SVSettings.OnlyBookOnHalfHour = false;
         foreach (var taken in Times(wednesday, "E3").Where(t => t.StartTime == "09:30" || t.StartTime == "11:30").ToList())
             Assert.True((bool)WebRequests.AttemptBookAppointment(taken).Result.TaskObject);
@@ -54,7 +56,7 @@ public class RuleTests : AppTest
     {
         var start = DateTime.Today.AddDays(1);
         if (start.DayOfWeek == DayOfWeek.Wednesday) start = start.AddDays(1);
-        var wednesday = start.AddDays(((int)DayOfWeek.Wednesday - (int)start.DayOfWeek + 7) % 7);
+        var wednesday = WednesdayFrom(start);
         AsClient("C3");
         var found = Times(start, "E3");
         Assert.Equal(wednesday.ToString("yyyy-MM-dd"), found[0].StartDate);
