@@ -83,7 +83,7 @@ namespace QuadaLix
             
         }
 
-        private void menuItem1_Clicked(object sender, EventArgs e)
+        private void menuSave_Clicked(object sender, EventArgs e)
         {
             SaveChanges();
         }

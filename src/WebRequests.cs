@@ -267,7 +267,7 @@ namespace QuadaLix
             for (int i = 0; i < daysToScan; i++)
             {
                 dScan = DateTime.Parse(dateIn).AddDays(i);
-                string[]RequestParameters =
+                string[] requestParameters =
                 {
                     dScan.ToString("yyyy-MM-dd"),
                     dScan.ToString("yyyy-MM-dd") + " 00:00:00" ,
@@ -276,7 +276,7 @@ namespace QuadaLix
                     empId,
                     serviceId
                 };
-                string responseString = await DoWebRequest("showavailable", RequestParameters);
+                string responseString = await DoWebRequest("showavailable", requestParameters);
                 XDocument xResult = XDocument.Parse(responseString);
 
                 if (responseString.Contains("<init>"))
@@ -819,7 +819,7 @@ namespace QuadaLix
             string responseString = await DoWebRequest("updatelastminuteappointment", sParams);
         }
 
-        public static async Task<SpinToWinResult> PlaySpinToWIn()
+        public static async Task<SpinToWinResult> PlaySpinToWin()
         {
             string[] sParams = new string[] {
                 Settings.loggedInClient.Gid,
@@ -893,11 +893,11 @@ namespace QuadaLix
         {
             try
             {
-                String RequestUrl = ServerUrl("https://secure.dataportal.example", "/iPhoneSysaNixAccess/GetDataV8.aspx");
+                String requestUrl = ServerUrl("https://secure.dataportal.example", "/iPhoneSysaNixAccess/GetDataV8.aspx");
                 var httpContent = new System.Net.Http.StringContent(PackageXML(command, parameters), Encoding.UTF8, "text/xml");
                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
-                System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, RequestUrl);
-                var responseString = await client.PostAsync(RequestUrl, httpContent).Result.Content.ReadAsStringAsync();
+                System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, requestUrl);
+                var responseString = await client.PostAsync(requestUrl, httpContent).Result.Content.ReadAsStringAsync();
                 return responseString;
             }
             catch (Exception ex)

@@ -217,44 +217,44 @@ namespace QuadaLix
                 mySettings.ColorMenuButtonBG = ValidateNodeString(aDoc.Element("colormenubuttonbg")); 
                 mySettings.ColorMenuButtonText = ValidateNodeString(aDoc.Element("colormenubuttontext"));
 
-                int iVal = -1; 
+                int imagePackId = -1; 
                 if ( ValidateNodeString(aDoc.Element("imagepackid")) != "" )
                 {
-                    if (Int32.TryParse(ValidateNodeString(aDoc.Element("imagepackid")), out iVal))
+                    if (Int32.TryParse(ValidateNodeString(aDoc.Element("imagepackid")), out imagePackId))
                     {
-                        if ( iVal >= 0 ) 
+                        if ( imagePackId >= 0 ) 
                         {
-                            mySettings.ImagePackId = iVal;
+                            mySettings.ImagePackId = imagePackId;
                         }
                     }
                 }
 
-                double dVal = 0;
+                double buttonOpacity = 0;
                 if (ValidateNodeString(aDoc.Element("buttonopacity")) != "" )
                 {
-                    if (Double.TryParse(ValidateNodeString(aDoc.Element("buttonopacity")), out dVal))
+                    if (Double.TryParse(ValidateNodeString(aDoc.Element("buttonopacity")), out buttonOpacity))
                     {
-                        if (dVal > 0)
+                        if (buttonOpacity > 0)
                         {
-                            mySettings.ButtonOpacity = dVal;
+                            mySettings.ButtonOpacity = buttonOpacity;
                         }
                     }
                 }
-                int iVal2 = -1;
+                int buttonRadius = -1;
                 if (ValidateNodeString(aDoc.Element("buttonradius")) != "")
                 {
-                    if (Int32.TryParse(ValidateNodeString(aDoc.Element("buttonradius")), out iVal2))
+                    if (Int32.TryParse(ValidateNodeString(aDoc.Element("buttonradius")), out buttonRadius))
                     {
-                        if (iVal2 > -1)
+                        if (buttonRadius > -1)
                         {
-                            mySettings.ButtonRadius = iVal2;
+                            mySettings.ButtonRadius = buttonRadius;
                         }
                     }
                 }
 
-                int iVal3 = 0;
-                int.TryParse(ValidateNodeString(aDoc.Element("leadhours")), out iVal3);
-                mySettings.BookingLeadHours = iVal3;
+                int leadHours = 0;
+                int.TryParse(ValidateNodeString(aDoc.Element("leadhours")), out leadHours);
+                mySettings.BookingLeadHours = leadHours;
                 mySettings.BookingDisabled = ValidateNodeBool(aDoc.Element("bookingdisabled"), false);
 
                 //Cancellations

@@ -50,30 +50,30 @@ public partial class AppointmentSelectTime : ContentPage
 
         for (int i = 0; i < AvailableTimes.Count; i++)
         {
-            Frame hsv = new Frame();
-            hsv.BorderColor = Colors.Silver;
-            hsv.VerticalOptions = LayoutOptions.Center;
-            hsv.HorizontalOptions = LayoutOptions.Center;
-            hsv.Margin = new Thickness(0, 0, boxMargin, boxMargin);
-            hsv.Padding = new Thickness(12, 6);
-            hsv.HasShadow = false;
-            hsv.BackgroundColor = Color.FromHex("2196f3");
+            Frame timeFrame = new Frame();
+            timeFrame.BorderColor = Colors.Silver;
+            timeFrame.VerticalOptions = LayoutOptions.Center;
+            timeFrame.HorizontalOptions = LayoutOptions.Center;
+            timeFrame.Margin = new Thickness(0, 0, boxMargin, boxMargin);
+            timeFrame.Padding = new Thickness(12, 6);
+            timeFrame.HasShadow = false;
+            timeFrame.BackgroundColor = Color.FromHex("2196f3");
 
-            AvailableTimes[i].SelectionGuid = hsv.Id;
+            AvailableTimes[i].SelectionGuid = timeFrame.Id;
             
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += TappedGestureRecognizer_Tapped; 
-            hsv.GestureRecognizers.Add(tapGestureRecognizer);
+            tapGestureRecognizer.Tapped += TimeGestureRecognizer_Tapped; 
+            timeFrame.GestureRecognizers.Add(tapGestureRecognizer);
 
-            Label l = new Label();
-            l.WidthRequest = 66;
-            l.HeightRequest = 24;
-            l.Text = AvailableTimes[i].TimeValue.ToString("t");
-            l.VerticalOptions = LayoutOptions.Center;
-            l.HorizontalOptions = LayoutOptions.Center;
-            l.HorizontalTextAlignment = TextAlignment.Center;
-            l.TextColor = Colors.White;
-            hsv.Content = l;
+            Label timeLabel = new Label();
+            timeLabel.WidthRequest = 66;
+            timeLabel.HeightRequest = 24;
+            timeLabel.Text = AvailableTimes[i].TimeValue.ToString("t");
+            timeLabel.VerticalOptions = LayoutOptions.Center;
+            timeLabel.HorizontalOptions = LayoutOptions.Center;
+            timeLabel.HorizontalTextAlignment = TextAlignment.Center;
+            timeLabel.TextColor = Colors.White;
+            timeFrame.Content = timeLabel;
 
 			if (i > 0 && i % 4 == 0)
 			{
@@ -83,7 +83,7 @@ public partial class AppointmentSelectTime : ContentPage
 				grid.RowDefinitions.Add(newRowDefinition);
 			}
 			
-			grid.Add(hsv,col,row);
+			grid.Add(timeFrame,col,row);
 
 			col=col +1;
 			
@@ -92,7 +92,7 @@ public partial class AppointmentSelectTime : ContentPage
         }        
 	}
 
-    private async void TappedGestureRecognizer_Tapped(object sender, EventArgs e)
+    private async void TimeGestureRecognizer_Tapped(object sender, EventArgs e)
     {
         for (int i = 0; i < AvailableTimes.Count; i++)
         {

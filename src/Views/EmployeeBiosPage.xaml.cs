@@ -52,9 +52,9 @@ public partial class EmployeeBiosPage : ContentPage
             // Reset the list so it does not highlight for embellishment purposes
             ListView.SelectedItem = null;
             // Create a new instance of the EmployeeFullBioPage page passing in the selected object
-            var Page = new EmployeeFullBioPage((EmployeeBio)e.SelectedItem);
+            var page = new EmployeeFullBioPage((EmployeeBio)e.SelectedItem);
             // Push that page instance on the navigation stack
-            await Navigation.PushAsync(Page);
+            await Navigation.PushAsync(page);
         }
     }
 }

@@ -4,12 +4,12 @@ namespace QuadaLix;
 public partial class EmployeeFullBioPage : ContentPage
 {
     EmployeeBio bio;
-	public EmployeeFullBioPage(EmployeeBio Bio)
+	public EmployeeFullBioPage(EmployeeBio selectedBio)
 	{
 		InitializeComponent();
-        this.Title = Bio.FullName;
-        bio = Bio;
-        imgEmployee.Source = Bio.ImageUrl;
-        lblFullBio.Text = Bio.Bio;
+        this.Title = selectedBio.FullName;
+        bio = selectedBio;
+        imgEmployee.Source = selectedBio.ImageUrl;
+        lblFullBio.Text = selectedBio.Bio;
     }
 }

@@ -4,12 +4,12 @@ public partial class EventFullPage : ContentPage
     {
         private EventRecord eventInfo;
 
-        public EventFullPage(EventRecord EventInfo)
+        public EventFullPage(EventRecord selectedEvent)
         {
             InitializeComponent();
 
-            eventInfo = EventInfo;
-            this.Title = EventInfo.EventDateFormatted;
-            lblEventText.Text = EventInfo.EventText;
+            eventInfo = selectedEvent;
+            this.Title = selectedEvent.EventDateFormatted;
+            lblEventText.Text = selectedEvent.EventText;
         }
     }

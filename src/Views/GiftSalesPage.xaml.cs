@@ -15,8 +15,8 @@ public partial class GiftSalesPage : ContentPage
 
     private async void SetupPage()
     {
-        var sqld = new Database();
-        var login = await sqld.GetLoginInfo();
+        var database = new Database();
+        var login = await database.GetLoginInfo();
 
         browser.Source = "https://www.lorravio.com/" + Settings.SVWebFolder + "/GiftCertificatePop.aspx?id=app&e=" + System.Net.WebUtility.UrlEncode(login.Username) + "&p=" + System.Net.WebUtility.UrlEncode(login.Password);
     }

@@ -6,11 +6,11 @@ public partial class LastMinutePage : ContentPage
     AppointmentBook ParentPage;
     
 
-    public LastMinutePage(AppointmentBook parent, List<LastMinuteAppointment> Appointments)
+    public LastMinutePage(AppointmentBook parent, List<LastMinuteAppointment> lastMinuteAppointments)
     {
         InitializeComponent();
         Title = "Last Minute Appointments";
-		appointments = Appointments;
+		appointments = lastMinuteAppointments;
 		ParentPage = parent;
 		ListView.ItemsSource = appointments;
 	}

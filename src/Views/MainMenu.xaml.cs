@@ -148,7 +148,7 @@ namespace QuadaLix
             // profile
             btnProfile = new Image() { Source = ImageSource.FromFile("menuprofile" + fileSuffix + ".png") };
             newGestureRecognizer = new TapGestureRecognizer();
-            newGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
+            newGestureRecognizer.Tapped += ProfileGestureRecognizer_Tapped;
             btnProfile.GestureRecognizers.Add(newGestureRecognizer);
             // bios
             btnEmployeeBios = new Image() { Source = ImageSource.FromFile("menubios" + fileSuffix + ".png") };
@@ -400,7 +400,7 @@ namespace QuadaLix
             else if(!btnCheckin.IsVisible) { btnContactUs.HorizontalOptions = LayoutOptions.EndAndExpand; }
         }
 
-        private async void SetupIsLoggeIdUser()
+        private async void SetupIsLoggedInUser()
         {
             if (Settings.loggedInClient == null || Settings.loggedInClient.Gid == "")
             {
@@ -594,12 +594,12 @@ namespace QuadaLix
             return (url != null && (string)url != "" && (string)url != "index.aspx");
         }
 
-        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private async void ProfileGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             List<string> optionList = new List<string>();
             if (!Settings.SVSettings.HideProfile) { optionList.Add("Update Contact Info"); }
             if (!Settings.SVSettings.HideRetail) { optionList.Add("View Retail History"); }
-            SetupIsLoggeIdUser();
+            SetupIsLoggedInUser();
             if (Settings.loggedInClient != null) { optionList.Add("Log Off"); }
             var whatToDo = await DisplayActionSheet("Profile Options", "Close", null, optionList.ToArray());
             if (whatToDo == "Update Contact Info")

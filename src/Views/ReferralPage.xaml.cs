@@ -35,12 +35,12 @@ public partial class ReferralPage : ContentPage
         {
             loadingPanel.IsRunning = true;
             string msg = "";
-            TaskReturn rslt = await WebRequests.StoreReferralData(edtFirst.Text.Trim(), edtLast.Text.Trim(), edtPhone.Text.Trim(), edtEmail.Text.Trim(), edtCustomMessage.Text.Trim());
-            if (rslt != null)
+            TaskReturn result = await WebRequests.StoreReferralData(edtFirst.Text.Trim(), edtLast.Text.Trim(), edtPhone.Text.Trim(), edtEmail.Text.Trim(), edtCustomMessage.Text.Trim());
+            if (result != null)
             {
-                var work = (bool)rslt.TaskObject;
-                msg = rslt.ErrorMessage;
-                if (work)
+                var referralStored = (bool)result.TaskObject;
+                msg = result.ErrorMessage;
+                if (referralStored)
                 {
                     edtEmail.Text = "";
                     edtFirst.Text = "";

@@ -24,7 +24,7 @@ public partial class ReviewAddPage : ContentPage
 		}
 	}
 
-	private async void menuItem1_Clicked(object sender, EventArgs e)
+	private async void menuSave_Clicked(object sender, EventArgs e)
 	{
 		if ((edtTitle.Text ?? "").Trim() == "" || (edtReview.Text ?? "").Trim() == "")
 		{

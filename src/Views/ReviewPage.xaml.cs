@@ -42,7 +42,7 @@ public partial class ReviewPage : ContentPage
         }
     }
 
-    async void menuItem1_Clicked(object sender, EventArgs e)
+    async void menuAddReview_Clicked(object sender, EventArgs e)
     {
         await Navigation.PushAsync(new ReviewAddPage(this));
     }

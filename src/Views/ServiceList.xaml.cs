@@ -40,17 +40,17 @@ namespace QuadaLix
                 List<ServiceDepartment> departments = new List<ServiceDepartment>();
 
                 var filteredServiceList = fullServiceList.Where(x => x.Description.ToLower().Contains(searchBar.Text != null ? searchBar.Text.ToLower() : "")).ToList();
-                filteredServiceList = filteredServiceList.OrderBy(serviceList => serviceList.Department).ThenBy(serviceList => serviceList.Description).ToList();
+                filteredServiceList = filteredServiceList.OrderBy(service => service.Department).ThenBy(service => service.Description).ToList();
 
                 foreach (var service in filteredServiceList)
                 {
                     service.PriceHidden = Settings.SVSettings.HideServicePrices;
                     if (departments.Find(x => x.Department.Equals(service.Department.ToUpper())) == null)
                     {
-                        var ServiceDepartment = new ServiceDepartment(service.Department.ToUpper());
+                        var serviceDepartment = new ServiceDepartment(service.Department.ToUpper());
 
-                        ServiceDepartment.PriceHidden = Settings.SVSettings.HideServicePrices;
-                        departments.Add(ServiceDepartment);
+                        serviceDepartment.PriceHidden = Settings.SVSettings.HideServicePrices;
+                        departments.Add(serviceDepartment);
                     }
                 }
 

@@ -9,11 +9,11 @@ public partial class SignupPage : ContentPage
 	{
 		InitializeComponent();
     }
-    public SignupPage(LoginPage LoginPage)
+    public SignupPage(LoginPage callingPage)
 	{
 		InitializeComponent();
         Title = "Create Account";
-        loginPage = LoginPage;
+        loginPage = callingPage;
 
         if (Settings.SVSettings.Color1.Trim() != "")
             btnLocation.BackgroundColor = Color.FromHex(Settings.SVSettings.Color1);

@@ -14,8 +14,8 @@ public partial class SpinAndWin : ContentPage
     frameWinner.BackgroundColor = Color.FromHex("1eae91");
 
     //Setup our Back Browser
-    var MyValue = $@"<html><head><title></title></head><body style='border: 0; background-color: #fafafa; margin: 0; padding: 0;margin-left: auto; margin-right: auto;'><div style='margin-top: 40px; margin-left: auto; margin-right: auto; width:90%; text-align: center;'><img src='spinandwinspin.png' style='width: 90%; max-width:400px; ' /></div></body></html>";
-    browserSpinning.Source = new HtmlWebViewSource { Html = MyValue };
+    var spinnerHtml = $@"<html><head><title></title></head><body style='border: 0; background-color: #fafafa; margin: 0; padding: 0;margin-left: auto; margin-right: auto;'><div style='margin-top: 40px; margin-left: auto; margin-right: auto; width:90%; text-align: center;'><img src='spinandwinspin.png' style='width: 90%; max-width:400px; ' /></div></body></html>";
+    browserSpinning.Source = new HtmlWebViewSource { Html = spinnerHtml };
     browserSpinning.IsVisible = true;
 
   }//end constructor
@@ -23,11 +23,11 @@ public partial class SpinAndWin : ContentPage
   async void SpinGestureRecognizer_Tapped(Object sender, EventArgs e)
   {
       //Setup our Back Browser
-      var MyValue = $@"<html><head><title></title></head><body style='border: 0; background-color: #fafafa; margin: 0; padding: 0;margin-left: auto; margin-right: auto;'><div style='margin-top: 40px; margin-left: auto; margin-right: auto; width:90%; text-align: center;'><img src='spinandwin.gif' style='width: 90%; max-width:400px; ' /></div></body></html>";
-      browserSpinning.Source = new HtmlWebViewSource { Html = MyValue };
+      var spinnerHtml = $@"<html><head><title></title></head><body style='border: 0; background-color: #fafafa; margin: 0; padding: 0;margin-left: auto; margin-right: auto;'><div style='margin-top: 40px; margin-left: auto; margin-right: auto; width:90%; text-align: center;'><img src='spinandwin.gif' style='width: 90%; max-width:400px; ' /></div></body></html>";
+      browserSpinning.Source = new HtmlWebViewSource { Html = spinnerHtml };
       clickOverlay.IsVisible = false;
 
-      var thisResult = await WebRequests.PlaySpinToWIn();
+      var thisResult = await WebRequests.PlaySpinToWin();
 
       //Do a delay with our soft timer
       Device.StartTimer(TimeSpan.FromSeconds(3), () =>
