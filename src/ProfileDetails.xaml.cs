@@ -156,9 +156,7 @@ namespace QuadaLix
             try
             {
                 this.loadingPanel.IsRunning = true;
-                bool callSucceeded = false;
-
-                callSucceeded = await WebRequests.SaveClientInfo();
+                bool callSucceeded = await WebRequests.SaveClientInfo();
 
                 if (!IsOnlyUpdatingClientDetails)
                 {

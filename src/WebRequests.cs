@@ -78,9 +78,8 @@ namespace QuadaLix
 
         public static async Task<string> GetSiteData()
         {
-            var error = "";
             return await DoWebRequest("validatesite", new string[] {
-                error
+                ""
             });
         }
 
@@ -162,7 +161,7 @@ namespace QuadaLix
                 };
                 responseString = await DoWebRequest("forgotpassword", sParams);
             }
-            catch (Exception ex) { string rw = ex.Message; }
+            catch { }
 
             if (responseString.IndexOf("<success>1</success>") > -1)
             {
@@ -375,7 +374,7 @@ namespace QuadaLix
                                 }
 
                             }
-                            catch (Exception ex) { string rw = ex.Message; }
+                            catch { }
                         }
                     }
                 }
@@ -401,7 +400,6 @@ namespace QuadaLix
                 try
                 {
                     int points = 0;
-                    XDocument xResult = new XDocument();
                     int.TryParse(Settings.ValidateNodeString(XDocument.Parse(responseString).Elements("result").ElementAt(0).Element("points")), out points);
                     if (points > 0)
                     {
@@ -458,7 +456,6 @@ namespace QuadaLix
                         {
                             result = true;
                             int points = 0;
-                            XDocument xResult = new XDocument();
                             XDocument xDoc = XDocument.Parse(responseString);
                             string message = Settings.ValidateNodeString(xDoc.Elements("result").ElementAt(0).Element("bookingresultmessage")).Trim();
                             if (message != "")
@@ -630,7 +627,6 @@ namespace QuadaLix
                 try
                 {
                     int points = 0;
-                    XDocument xResult = new XDocument();
                     int.TryParse(Settings.ValidateNodeString(XDocument.Parse(responseString).Elements("result").ElementAt(0).Element("points")), out points);
                     if (points > 0)
                     {
@@ -896,7 +892,6 @@ namespace QuadaLix
                 String requestUrl = ServerUrl("https://secure.dataportal.example", "/iPhoneSysaNixAccess/GetDataV8.aspx");
                 var httpContent = new System.Net.Http.StringContent(PackageXML(command, parameters), Encoding.UTF8, "text/xml");
                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
-                System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, requestUrl);
                 var responseString = await client.PostAsync(requestUrl, httpContent).Result.Content.ReadAsStringAsync();
                 return responseString;
             }
@@ -958,7 +953,7 @@ namespace QuadaLix
                 string imageurl = ServerUrl("https://www.bookingportal.example", "/sysanix/" + Settings.SVSiteId + "/" + fileName);
                 imageBytes = await httpClient.GetByteArrayAsync(imageurl).ConfigureAwait(false);
             }
-            catch (Exception ex) { string w = ex.Message; }
+            catch { }
             return imageBytes;
         }
 

@@ -167,8 +167,7 @@ namespace QuadaLix
             SpecialRecord mySpecial = new SpecialRecord();
             SettingRecord mySettings = new SettingRecord();
 
-            XDocument xRoot = new XDocument();
-            xRoot = XDocument.Parse(xmlResponse);
+            XDocument xRoot = XDocument.Parse(xmlResponse);
             foreach (var aDoc in xRoot.Elements("result").Elements("settings"))
             {
                 mySettings.MobileAppEnabled = ValidateNodeBool(aDoc.Element("mobileappenabled"), true);
@@ -346,7 +345,7 @@ namespace QuadaLix
             {
                 try
                 {
-                    return val.Value.ToString();
+                    return val.Value;
                 }
                 catch { }
             }
@@ -378,16 +377,14 @@ namespace QuadaLix
         public static async Task<string> AttemptLogin(ContentPage page, string username, string password)
         {
             string errorMessage = "";
-            string sResponse = "";
             string sOptionalData = "";
 
-            sResponse = await WebRequests.ValidateLogin(new string[] { username.Trim().ToLower(), password.Trim(), "False", sOptionalData });
+            string sResponse = await WebRequests.ValidateLogin(new string[] { username.Trim().ToLower(), password.Trim(), "False", sOptionalData });
 
             if (!IsResponseError(sResponse, out errorMessage))
             {
                 Settings.loggedInClient = new ClientRecord();
-                XDocument xRoot = new XDocument();
-                xRoot = XDocument.Parse(sResponse);
+                XDocument xRoot = XDocument.Parse(sResponse);
                 foreach (var aDoc in xRoot.Elements("result").Elements("record"))
                 {
                     Settings.loggedInClient.LocationGid = Settings.ValidateNodeString(aDoc.Element("locationgid"));
@@ -419,13 +416,6 @@ namespace QuadaLix
                 else
                 {
                     StoreAllCompanySettings(sResponse);
-
-
-                    try
-                    {
-                        var s = CustomSysaNix.RegisterPushNotifications;
-                    }
-                    catch { }
 
                     Database database = new Database();
                     SVLogin login = await database.GetLoginInfo();

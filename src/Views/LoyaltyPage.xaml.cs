@@ -1,5 +1,3 @@
-using QuadaLix;
-
 namespace QuadaLix;
 
 public partial class LoyaltyPage : ContentPage

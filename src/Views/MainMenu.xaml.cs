@@ -407,8 +407,7 @@ namespace QuadaLix
                 // go attempt a login attempt from sqlite
                 database = new Database();
                 //  grab the login info for attempting a login
-                SVLogin thisLogin = new SVLogin();
-                thisLogin = await database.GetLoginInfo();
+                SVLogin thisLogin = await database.GetLoginInfo();
                 if (thisLogin != null && thisLogin.Username != "" && thisLogin.Password != "")
                 {
                     await Settings.AttemptLogin(this, thisLogin.Username.Trim().ToLower(), thisLogin.Password.Trim());
@@ -427,8 +426,7 @@ namespace QuadaLix
                 // go attempt a login attempt from sqlite
                 database = new Database();
                 //  grab the login info for attempting a login
-                SVLogin thisLogin = new SVLogin();
-                thisLogin = await database.GetLoginInfo();
+                SVLogin thisLogin = await database.GetLoginInfo();
                 var requireLogin = true;
                 if (thisLogin != null && thisLogin.Username != "" && thisLogin.Password != "")
                 {
@@ -589,9 +587,9 @@ namespace QuadaLix
             return cleanedUp;
         }
 
-        private bool IsValidLink(object url)
+        private bool IsValidLink(string url)
         {
-            return (url != null && (string)url != "" && (string)url != "index.aspx");
+            return (url != null && url != "" && url != "index.aspx");
         }
 
         private async void ProfileGestureRecognizer_Tapped(object sender, EventArgs e)
@@ -634,7 +632,6 @@ namespace QuadaLix
         private async void ContactGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             List<string> optionList = new List<string>();
-            optionList.Clear();
             optionList.Add("Call Us");
             optionList.Add("Email Us");
             if (IsValidLink(Settings.SVSettings.SocialWebsite)) { optionList.Add("Visit our Website"); }
@@ -843,8 +840,7 @@ namespace QuadaLix
             database = new Database();
             if (!Settings.SpecialsAlreadyShown && Settings.salonSpecials != null && Settings.salonSpecials.Enabled && Settings.salonSpecials.Text != "")
             {
-                SVLogin thisLogin = new SVLogin();
-                thisLogin = await database.GetLoginInfo();
+                SVLogin thisLogin = await database.GetLoginInfo();
                 int lastSpecialInt = 0;
                 if (thisLogin != null) { int.TryParse(thisLogin.LastSpecialId, out lastSpecialInt); }
                 else { thisLogin = new SVLogin(); }

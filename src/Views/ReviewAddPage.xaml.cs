@@ -33,7 +33,7 @@ public partial class ReviewAddPage : ContentPage
 		}
 
 		string errMsg = "";
-		if (edtReview.Text == null || edtReview.Text.Trim() == "" || edtReview.Text.Trim() == "")
+		if (edtReview.Text == null || edtReview.Text.Trim() == "")
 		{
 			await DisplayAlert("Alert", "You must enter a review.", "OK");
 			return;
