@@ -380,18 +380,18 @@ namespace QuadaLix
                 {
                     if (image.ImageBytes != null && image.ImageBytes.Length > 10)
                     {
-                        if (image.ImagePlacementId == 8) { imgLogo.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 1) { btnAppointments.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 6) { btnLoyalty.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 2) { btnEmployeeBios.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 3) { btnEvents.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 4) { btnImageGallery.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 5) { btnGiftSales.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 7) { btnReferral.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 9) { btnReviews.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 10) { btnServices.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 11) { btnSpecials.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
-                        else if (image.ImagePlacementId == 12) { btnSpinAndWin.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        if (image.ImagePlacementId == (int)ImagePlacement.logo) { imgLogo.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuAppts) { btnAppointments.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuloyalty) { btnLoyalty.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menubios) { btnEmployeeBios.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuevents) { btnEvents.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menugallery) { btnImageGallery.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menugift) { btnGiftSales.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menureferfriend) { btnReferral.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menureviews) { btnReviews.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuservices) { btnServices.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuspecial) { btnSpecials.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
+                        else if (image.ImagePlacementId == (int)ImagePlacement.menuspin) { btnSpinAndWin.Source = ImageSource.FromStream(() => new MemoryStream(image.ImageBytes)); }
                     }
                 }
             }
