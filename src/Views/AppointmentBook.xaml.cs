@@ -46,12 +46,12 @@ namespace QuadaLix
                 buttonLocation.BackgroundColor = Color.FromHex(Settings.SVSettings.Color1);
                 btnService.BorderColor = Color.FromHex(Settings.SVSettings.Color1);
                 btnEmployee.BorderColor = Color.FromHex(Settings.SVSettings.Color1);
-                frameContinue.BackgroundColor = Color.FromHex(Settings.SVSettings.Color1);
+                btnContinue.BackgroundColor = Color.FromHex(Settings.SVSettings.Color1);
             }
             if (Settings.SVSettings.ColorButtonText.Trim() != "")
             {
                 buttonLocation.TextColor = Color.FromHex(Settings.SVSettings.ColorButtonText);
-                frameContinue.TextColor = Color.FromHex(Settings.SVSettings.ColorButtonText);
+                btnContinue.TextColor = Color.FromHex(Settings.SVSettings.ColorButtonText);
             }
         }
 
@@ -256,7 +256,7 @@ namespace QuadaLix
             await Navigation.PushAsync(new LocationList(this, PageType.AppointmentBook));
         }
 
-        async void frameContinue_Clicked(System.Object sender, System.EventArgs e)
+        async void btnContinue_Clicked(System.Object sender, System.EventArgs e)
         {
             await StartBookingProcess();
         }

@@ -17,11 +17,11 @@ public partial class ReviewViewPage : ContentPage
         lblText.Text = review.Text;
         lblTitle.Text = review.Title;
 
-        img1.Source = review.Review1StarImage;
-        img2.Source = review.Review2StarImage;
-        img3.Source = review.Review3StarImage;
-        img4.Source = review.Review4StarImage;
-        img5.Source = review.Review5StarImage;
+        imgStar1.Source = review.Review1StarImage;
+        imgStar2.Source = review.Review2StarImage;
+        imgStar3.Source = review.Review3StarImage;
+        imgStar4.Source = review.Review4StarImage;
+        imgStar5.Source = review.Review5StarImage;
 
     }
 }

@@ -49,7 +49,7 @@ public partial class SignupPage : ContentPage
         if (value == null || value.ToString() == "") return true;
         return false;
     }
-    private async void frameCreateAccount_Clicked(object sender, EventArgs e)
+    private async void btnCreateAccount_Clicked(object sender, EventArgs e)
     {
         if (IsEmptyOrNull(edtFirstName.Text))
             await DisplayAlert("Alert", "First name is required.", "OK");
